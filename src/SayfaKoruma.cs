@@ -10,7 +10,7 @@ namespace DorviVik.Antivirus
         protected readonly Panel Govde;
         /// <summary>Kayan sahanın içine yerleştirilen akış tablosu.</summary>
         protected readonly TableLayoutPanel Akis;
-        protected KaydirmaliSayfa(AnaForm f, string baslik, string aciklama) : base(f)
+        protected KaydirmaliSayfa(AnaForm f, string baslik, string aciklama = null) : base(f)
         {
             Govde = new Panel { Dock = DockStyle.Fill, AutoScroll = true, BackColor = Color.Transparent };
             Akis = new TableLayoutPanel

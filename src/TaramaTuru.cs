@@ -1,0 +1,7 @@
+namespace DorviVik.Antivirus
+{
+    public enum TaramaTuru
+    {
+        Hizli, Tam, Ozel, Usb, Indirilen, Zamanli
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using System.IO;
+using Xunit;
+
+// Testler ortak durumu (Ayarlar.G, Motor bayrakları, veri klasörü) paylaştığı için sırayla çalışır.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DorviVik.Antivirus.Testler
+{
+    /// <summary>Testlerin ortak yardımcıları. test.sh HOME ve DORVIVIK_AV_VERI'yi geçici klasörlere yönlendirir.</summary>
+    public static class Ortak
+    {
+        /// <summary>EICAR'ın standart test dosyası; depoda tutulmaz, çalışırken parçalardan kurulur.</summary>
+        public static string Eicar => "X5O!P%@AP[4\\PZX54(P^)7CC)7}$" + "EICAR-STANDARD-ANTIVIRUS-TEST-FILE!$H+H*";
+
+        /// <summary>Her çağrıda yeni, boş bir geçici klasör.</summary>
+        public static string YeniKlasor(string ad)
+        {
+            string d = Path.Combine(Path.GetTempPath(), "dorvivik-test", ad + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(d);
+            return d;
+        }
+    }
+}
