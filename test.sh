@@ -17,7 +17,7 @@ trap 'rm -rf "$gecici"' EXIT
 export HOME="$gecici/ev" DORVIVIK_AV_VERI="$gecici/veri" TMPDIR="$gecici/tmp"
 mkdir -p "$HOME" "$TMPDIR"
 durum=0
-xvfb-run -a -s "-screen 0 1600x1000x24" mono "$konsol" "$cikti/DorviVik.Antivirus.Tests.dll" -noshadow -noappdomain "$@" \
+xvfb-run -a -s "-screen 0 1600x1000x24" mono "$konsol" "$cikti/DorviVik.Antivirus.Tests.dll" -noshadow "$@" \
   | tee "$gecici/cikti.txt" || durum=$?
 # xunit'in özet satırından "N passed, N failed" satırı.
 ozet="$(grep -E 'Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+' "$gecici/cikti.txt" | tail -n 1 || true)"
