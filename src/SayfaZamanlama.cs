@@ -145,6 +145,9 @@ namespace DorviVik.Antivirus
             _durum.Text = _kapali.Checked ? "Zamanlanmış tarama kapalı." :
                 (a.ZamanliTur == "gunluk" ? "Her gün" : "Her " + GunAd[Math.Max(0, Array.IndexOf(GunKod, a.ZamanliGun))])
                 + " " + a.ZamanliSaat + " · " + (a.ZamanliTarama == "tam" ? "tam tarama" : "hızlı tarama");
+            // The next run comes from the task scheduler; it is left out when the task cannot be read.
+            string sonraki = _kapali.Checked ? null : Zamanlayici.SonrakiCalisma();
+            if (sonraki != null) _durum.Text += " · sonraki çalışma: " + sonraki;
         }
     }
 }
