@@ -244,9 +244,9 @@ namespace DorviVik.Antivirus
             if (_aktif != null) _sayfalar[_aktif].Yenile();
             _menu["tarama"].Rozet = CozulmemisBulgular();
             _menu["tarama"].Invalidate();
-            // The quarantine count is read but the badge is always set to zero.
+            // The quarantine badge shows how many files are in quarantine.
             int kt = Karantina.Liste().Count;
-            _menu["karantina"].Rozet = 0;
+            _menu["karantina"].Rozet = kt;
             _menu["karantina"].Invalidate();
             _tepsi.Text = Motor.TaramaSuruyor ? "ZalraBex Antivirüs – tarama sürüyor" : "ZalraBex Antivirüs";
         }
