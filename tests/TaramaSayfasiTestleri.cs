@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace DorviVik.Antivirus.Testler
+{
+    public class TaramaSayfasiTestleri
+    {
+        static Control Bul(Control c, string metin)
+        {
+            if (c is Dugme && c.Text == metin) return c;
+            foreach (Control x in c.Controls) { Control r = Bul(x, metin); if (r != null) return r; }
+            return null;
+        }
+
+        // With nothing selected, "Karantinaya al" takes only the findings still "Bulundu": one
+        // already quarantined, sent again, would come back "Silindi" because its file is gone.
+        [Fact]
+        public void KarantinayaAl_SecimYokken_YalnizcaBulunanlar()
+        {
+            Yollar.Hazirla();
+            string d = Ortak.YeniKlasor("tarama-sayfasi");
+            string yol = Path.Combine(d, "eicar.com");
+            File.WriteAllText(yol, Ortak.Eicar);
+            var bulunan = new Bulgu { Yol = yol, Tehdit = "Eicar-Test-Signature" };
+            var alinmis = new Bulgu { Yol = Path.Combine(d, "onceki.com"), Tehdit = "Eicar-Test-Signature", Durum = "Karantinada" };
+            var s = new TaramaSonucu { Tur = "Özel tarama" };
+            s.Bulgular.Add(bulunan);
+            s.Bulgular.Add(alinmis);
+            using (var f = new AnaForm(false))
+            {
+                f.TaramaSayfasi.Sonuc = s;
+                f.TaramaSayfasi.Bitti(s);
+                typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(Bul(f.TaramaSayfasi, "Karantinaya al"), new object[] { EventArgs.Empty });
+            }
+            Assert.Equal("Karantinada", bulunan.Durum);
+            Assert.False(File.Exists(yol));
+            Assert.Equal("Karantinada", alinmis.Durum);
+        }
+    }
+}
