@@ -10,11 +10,6 @@ namespace DorviVik.Antivirus.Testler
     /// <summary>Tarama motoru: imza güncellemesi (freshclam stand-in'i), clamscan ile tarama, raporlar.</summary>
     public class MotorTestleri
     {
-        static async Task ImzalarHazir()
-        {
-            if (!ImzaBilgisi.Oku().Var) Assert.True((await Motor.ImzaGuncelleAsync()).Basarili);
-        }
-
         static void ImzalariSil()
         {
             if (Directory.Exists(Yollar.Imza))
@@ -66,7 +61,7 @@ namespace DorviVik.Antivirus.Testler
         [Fact]
         public async Task DurdurulanTaramaIptalIsaretlenir()
         {
-            await ImzalarHazir();
+            await Ortak.ImzalarHazir();
             string kok = EicarliKlasor("iptal");
             var cts = new CancellationTokenSource();
             var s = await Motor.TaraAsync(TaramaTuru.Ozel, new List<string> { kok }, null, kok, new Durdurucu(cts), cts.Token, false);
@@ -86,7 +81,7 @@ namespace DorviVik.Antivirus.Testler
                 Assert.Contains("Tarama motoru", s.Hata);
                 Assert.Empty(s.Bulgular);
             }
-            finally { await ImzalarHazir(); }
+            finally { await Ortak.ImzalarHazir(); }
         }
 
         /// <summary>Dosya sayısı belli olunca (tarayıcı başlamadan hemen önce) taramayı durdurur.</summary>

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 
 // Testler ortak durumu (Ayarlar.G, Motor bayrakları, veri klasörü) paylaştığı için sırayla çalışır.
@@ -12,6 +13,12 @@ namespace DorviVik.Antivirus.Testler
     {
         /// <summary>EICAR'ın standart test dosyası; depoda tutulmaz, çalışırken parçalardan kurulur.</summary>
         public static string Eicar => "X5O!P%@AP[4\\PZX54(P^)7CC)7}$" + "EICAR-STANDARD-ANTIVIRUS-TEST-FILE!$H+H*";
+
+        /// <summary>İmza veritabanı yoksa stand-in imza sunucusundan indirir.</summary>
+        public static async Task ImzalarHazir()
+        {
+            if (!ImzaBilgisi.Oku().Var) Assert.True((await Motor.ImzaGuncelleAsync()).Basarili);
+        }
 
         /// <summary>Her çağrıda yeni, boş bir geçici klasör.</summary>
         public static string YeniKlasor(string ad)
