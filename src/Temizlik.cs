@@ -246,10 +246,11 @@ namespace DorviVik.Antivirus
                 {
                     // The list dialog can change individual items, so the category box follows
                     // them: it is ticked if any item is still selected. Setting Checked fires
-                    // CheckedChanged, which copies the box state onto every item in the category.
-                    // That only keeps the dialog's choice when all or none of the items were
-                    // selected.
-                    cb.Checked = kat.Ogeler.Any(x => x.Secili);
+                    // CheckedChanged, which copies the box state onto every item in the category,
+                    // so the dialog's choice is put back afterwards.
+                    var secim = kat.Ogeler.Select(x => x.Secili).ToList();
+                    cb.Checked = secim.Contains(true);
+                    for (int i = 0; i < secim.Count; i++) kat.Ogeler[i].Secili = secim[i];
                     kat.Acik = cb.Checked;
                 }
                 yaz();

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 using Xunit;
 
 // Testler ortak durumu (Ayarlar.G, Motor bayrakları, veri klasörü) paylaştığı için sırayla çalışır.
@@ -26,6 +28,20 @@ namespace DorviVik.Antivirus.Testler
             string d = Path.Combine(Path.GetTempPath(), "dorvivik-test", ad + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(d);
             return d;
+        }
+
+        /// <summary>Denetim ağacında türü ve (verilirse) metni uyan ilk denetim.</summary>
+        public static T Bul<T>(Control c, string metin = null) where T : Control
+        {
+            if (c is T t && (metin == null || c.Text == metin)) return t;
+            foreach (Control x in c.Controls) { T r = Bul<T>(x, metin); if (r != null) return r; }
+            return null;
+        }
+
+        /// <summary>Denetime kullanıcı tıklamış gibi Click olayını çalıştırır.</summary>
+        public static void Tikla(Control c)
+        {
+            typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { EventArgs.Empty });
         }
     }
 }

@@ -1,20 +1,11 @@
 using System;
 using System.IO;
-using System.Reflection;
-using System.Windows.Forms;
 using Xunit;
 
 namespace DorviVik.Antivirus.Testler
 {
     public class TaramaSayfasiTestleri
     {
-        static Control Bul(Control c, string metin)
-        {
-            if (c is Dugme && c.Text == metin) return c;
-            foreach (Control x in c.Controls) { Control r = Bul(x, metin); if (r != null) return r; }
-            return null;
-        }
-
         // With nothing selected, "Karantinaya al" takes only the findings still "Bulundu": one
         // already quarantined, sent again, would come back "Silindi" because its file is gone.
         [Fact]
@@ -33,8 +24,7 @@ namespace DorviVik.Antivirus.Testler
             {
                 f.TaramaSayfasi.Sonuc = s;
                 f.TaramaSayfasi.Bitti(s);
-                typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(Bul(f.TaramaSayfasi, "Karantinaya al"), new object[] { EventArgs.Empty });
+                Ortak.Tikla(Ortak.Bul<Dugme>(f.TaramaSayfasi, "Karantinaya al"));
             }
             Assert.Equal("Karantinada", bulunan.Durum);
             Assert.False(File.Exists(yol));

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace DorviVik.Antivirus.Testler
@@ -57,6 +58,44 @@ namespace DorviVik.Antivirus.Testler
             Assert.Equal((3L, 1L), (s.CopKutusuBoyut, s.CopKutusuSayi));
             Assert.Equal(s.Gereksiz.Sum(k => k.Toplam) + 3, s.Kazanilabilir);
             Assert.NotNull(Temizleyici.SonOzet());
+        }
+
+        // A choice made in "Öğeleri göster" survives the category box following it, and ticking
+        // the box by hand still applies to every item.
+        [Fact]
+        public void OgeListesi_SecimKategoriKutusundaKorunur()
+        {
+            Yollar.Hazirla();
+            string d = Ortak.YeniKlasor("temizlik-liste");
+            var eskiler = new[] { "a", "b", "c" }.Select(a => Yaz(Path.Combine(d, a + ".tmp"), a, DateTime.Now.AddDays(-3))).ToList();
+            using (var f = new AnaForm(false))
+            {
+                var sayfa = f.TemizlikSayfasi;
+                // The analysis comes back through the UI thread's context, as it does in the program.
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                sayfa.Baslat(false);
+                for (int i = 0; i < 1200 && sayfa.Sonuc == null; i++) { Application.DoEvents(); Thread.Sleep(50); }
+                var kat = sayfa.Sonuc.Gereksiz.Single(k => k.Anahtar == "gecici");
+                var cb = Ortak.Bul<CheckBox>(sayfa, kat.Ad);
+                cb.Checked = false;
+                EventHandler liste = null;
+                liste = delegate
+                {
+                    var l = Application.OpenForms.OfType<OgeListesi>().FirstOrDefault();
+                    if (l == null) return;
+                    Application.Idle -= liste;
+                    foreach (ListViewItem it in Ortak.Bul<ListView>(l).Items) it.Checked = ((TemizlikOgesi)it.Tag).Yol == eskiler[0];
+                    Ortak.Tikla(Ortak.Bul<Dugme>(l, "Tamam"));
+                };
+                Application.Idle += liste;
+                Ortak.Tikla(Ortak.Bul<Dugme>(cb.Parent, "Öğeleri göster"));
+
+                Assert.True(cb.Checked && kat.Acik);
+                Assert.Equal(new[] { eskiler[0] }, kat.Ogeler.Where(o => o.Secili).Select(o => o.Yol));
+                Assert.NotNull(Ortak.Bul<Dugme>(sayfa, "Temizle · 1 öğe · " + Bicim.Boyut(1)));
+                cb.Checked = false; cb.Checked = true;
+                Assert.All(kat.Ogeler, o => Assert.True(o.Secili));
+            }
         }
 
         [Fact]
