@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
@@ -42,6 +43,19 @@ namespace DorviVik.Antivirus.Testler
         public static void Tikla(Control c)
         {
             typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { EventArgs.Empty });
+        }
+
+        /// <summary>
+        /// await'lerin devamını, bağlamı kuran iş parçacığına (formu kuran test) BeginInvoke ile getirir. Mono'nun
+        /// WindowsFormsSynchronizationContext'i türe ilk dokunan iş parçacığına bağlı kalır; xunit testi başka birinde çalıştırabilir.
+        /// Formun tutamacı başlangıç işlerini (imza indirme, bildirim) başlatacağından gizli bir denetim kullanılır.
+        /// </summary>
+        public sealed class FormBaglami : SynchronizationContext
+        {
+            readonly Control hedef = new Control();
+            public FormBaglami() { _ = hedef.Handle; }
+            public override void Post(SendOrPostCallback d, object state) => hedef.BeginInvoke(d, state);
+            public override void Send(SendOrPostCallback d, object state) => hedef.Invoke(d, state);
         }
     }
 }

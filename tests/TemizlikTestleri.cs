@@ -72,7 +72,7 @@ namespace DorviVik.Antivirus.Testler
             {
                 var sayfa = f.TemizlikSayfasi;
                 // The analysis comes back through the UI thread's context, as it does in the program.
-                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                SynchronizationContext.SetSynchronizationContext(new Ortak.FormBaglami());
                 sayfa.Baslat(false);
                 for (int i = 0; i < 1200 && sayfa.Sonuc == null; i++) { Application.DoEvents(); Thread.Sleep(50); }
                 var kat = sayfa.Sonuc.Gereksiz.Single(k => k.Anahtar == "gecici");
