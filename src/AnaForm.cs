@@ -352,7 +352,10 @@ namespace DorviVik.Antivirus
             if (s.Bulgular.Count > 0)
             {
                 if (Ayarlar.G.OtomatikKarantina) KarantinayaAl(s.Bulgular.ToList(), true);
-                Bildir(s.Bulgular.Count + " tehdit bulundu", s.Tur + " tamamlandı. " + (Ayarlar.G.OtomatikKarantina ? "Dosyalar karantinaya alındı." : "Ne yapılacağını seçmek için tıklayın."), ToolTipIcon.Warning, "tarama");
+                // Files in use or needing rights stay "Bulundu" in silent mode, so only a run that
+                // took every file says so.
+                bool alindi = Ayarlar.G.OtomatikKarantina && s.Bulgular.All(b => b.Durum == "Karantinada" || b.Durum == "Silindi");
+                Bildir(s.Bulgular.Count + " tehdit bulundu", s.Tur + " tamamlandı. " + (alindi ? "Dosyalar karantinaya alındı." : "Ne yapılacağını seçmek için tıklayın."), ToolTipIcon.Warning, "tarama");
                 // When a scheduled or background run finds threats, the window is opened so the
                 // user sees them.
                 if (ZamanliCalisma || ArkaPlanModu) Goster();
@@ -445,7 +448,7 @@ namespace DorviVik.Antivirus
                 // error kept as a note.
                 foreach (var b in sonuc.Bulgular) { string er; var s = Karantina.Al(b.Yol, b.Tehdit, out er); b.Durum = s == IslemSonucu.Tamam ? "Karantinada" : "Bulundu"; b.Not = s == IslemSonucu.Tamam ? "" : er; }
                 Raporlar.Kaydet(sonuc);
-                Bildir("İndirilen dosyada tehdit", Path.GetFileName(sonuc.Bulgular[0].Yol) + ": " + sonuc.Bulgular[0].Tehdit + ". Karantinaya alındı.", ToolTipIcon.Warning, "karantina");
+                Bildir("İndirilen dosyada tehdit", Path.GetFileName(sonuc.Bulgular[0].Yol) + ": " + sonuc.Bulgular[0].Tehdit + (sonuc.Bulgular.All(b => b.Durum == "Karantinada") ? ". Karantinaya alındı." : ". Karantinaya alınamadı."), ToolTipIcon.Warning, "karantina");
                 HerSeyiYenile();
             }
             else

@@ -100,11 +100,12 @@ namespace DorviVik.Antivirus
                     psi.RedirectStandardOutput = true;
                     using (Process p = Process.Start(psi))
                     {
-                        // Output is read to the end before waiting, so a full pipe buffer cannot
-                        // block the child process.
-                        string cikti = p.StandardOutput.ReadToEnd();
-                        // The wait is 15 × 60 × 1000 = 900000 ms.
-                        p.WaitForExit(15 * 60 * 1000);
+                        // Output is read while waiting, so a full pipe buffer cannot block the
+                        // child process and the wait's limit still applies.
+                        Task<string> okuma = p.StandardOutput.ReadToEndAsync();
+                        // The wait is 15 × 60 × 1000 = 900000 ms; a scan still running then is an error.
+                        if (!p.WaitForExit(15 * 60 * 1000)) return -1;
+                        string cikti = okuma.Result;
                         Gunluk.Yaz("Windows Güvenliği taraması (" + yol + "): çıkış " + p.ExitCode + " " + cikti.Trim());
                         // Çıkış kodları: 0 temiz, 2 tehdit bulundu; geri kalanı hata
                         if (p.ExitCode == 2) return 1;

@@ -39,6 +39,7 @@ namespace DorviVik.Antivirus
             _t.Enabled = belirsiz && Visible;
             Invalidate();
         }
+        protected override void OnVisibleChanged(EventArgs e) { _t.Enabled = _belirsiz && Visible; base.OnVisibleChanged(e); }
         protected override void Dispose(bool disposing)
         {
             // The timer is owned by this control and is disposed with it, so a removed ring stops

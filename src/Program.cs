@@ -18,7 +18,9 @@ namespace DorviVik.Antivirus
     /// </summary>
     static class Program
     {
-        const string BoruAdi = "DaldaNia-Komut";
+        // Pipe names are machine-wide, so the session number keeps the pipe per session like the
+        // Local\ mutex below.
+        static readonly string BoruAdi = "DaldaNia-Komut-" + System.Diagnostics.Process.GetCurrentProcess().SessionId;
 
         [STAThread]
         static int Main(string[] args)

@@ -260,6 +260,8 @@ namespace DorviVik.Antivirus {
         /// </summary>
         protected override void OnClick(EventArgs e) { Acik = !Acik; if (Degisti != null) Degisti(this, EventArgs.Empty); base.OnClick(e); }
         protected override void OnKeyDown(KeyEventArgs e) { if (e.KeyCode == Keys.Space) OnClick(EventArgs.Empty); base.OnKeyDown(e); }
+        protected override void OnGotFocus(EventArgs e) { Invalidate(); base.OnGotFocus(e); }
+        protected override void OnLostFocus(EventArgs e) { Invalidate(); base.OnLostFocus(e); }
         protected override void OnPaint(PaintEventArgs e) {
             Graphics g = e.Graphics;
             Tema.Kaliteli(g);

@@ -33,7 +33,7 @@ namespace DorviVik.Antivirus
                 try
                 {
                     using (System.IO.Stream s = typeof(Marka).Assembly.GetManifestResourceStream("wordmark.png"))
-                        if (s != null) _wm = new Bitmap(Image.FromStream(s));
+                        if (s != null) using (Image i = Image.FromStream(s)) _wm = new Bitmap(i);
                 }
                 catch { _wm = null; }
                 return _wm;
