@@ -33,12 +33,12 @@ namespace DorviVik.Antivirus
             {
                 // Runs the scan with no cancellation and an empty progress callback because
                 // nothing is shown while it runs.
-                var sonuc = await Task.Run(() => Temizleyici.Tara(System.Threading.CancellationToken.None, m => { }, false));
+                var sonuc = await Task.Run(() => Temizleyici.Tara(CancellationToken.None, m => { }, false));
                 long silinen = 0;
                 if (Ayarlar.G.OtoTemizlikSil)
                 {
                     var guvenli = sonuc.Gereksiz.Where(k => k.Guvenli).SelectMany(k => k.Ogeler).ToList();
-                    if (guvenli.Count > 0) silinen = (await Task.Run(() => Temizleyici.Sil(guvenli, System.Threading.CancellationToken.None))).Silinen;
+                    if (guvenli.Count > 0) silinen = (await Task.Run(() => Temizleyici.Sil(guvenli, CancellationToken.None))).Silinen;
                 }
                 // What is left is every category not deleted (all of them when deletion is off,
                 // only unsafe ones otherwise) plus the recycle bin; a negative bin size counts as
@@ -440,7 +440,7 @@ namespace DorviVik.Antivirus
         public async void IndirilenleriTara(List<string> dosyalar)
         {
             // A download scan runs apart from the single-scan guard and cannot be cancelled.
-            var sonuc = await Motor.TaraAsync(TaramaTuru.Indirilen, dosyalar, null, dosyalar.Count == 1 ? dosyalar[0] : dosyalar.Count + " indirilen dosya", null, System.Threading.CancellationToken.None, true);
+            var sonuc = await Motor.TaraAsync(TaramaTuru.Indirilen, dosyalar, null, dosyalar.Count == 1 ? dosyalar[0] : dosyalar.Count + " indirilen dosya", null, CancellationToken.None, true);
             if (sonuc.Bulgular.Count == 0) return;
             if (Ayarlar.G.OtomatikKarantina)
             {

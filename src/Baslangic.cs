@@ -171,7 +171,7 @@ namespace DorviVik.Antivirus
                 using (RegistryKey k = Registry.CurrentUser.CreateSubKey(Anahtar))
                 {
                     if (acik)
-                        k.SetValue(Ad, "\"" + System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName + "\" --tepsi");
+                        k.SetValue(Ad, "\"" + Process.GetCurrentProcess().MainModule.FileName + "\" --tepsi");
                     else if (k.GetValue(Ad) != null) k.DeleteValue(Ad);
                 }
             }

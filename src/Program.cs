@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Linq;
 using System.Net;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Globalization;
 using System.IO;
 using System.IO.Pipes;
@@ -41,7 +42,7 @@ namespace DorviVik.Antivirus
             {
                 // Setting the culture can throw where tr-TR is unavailable; the program then
                 // continues with the system culture.
-                Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("tr-TR");
+                Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = new CultureInfo("tr-TR");
             }
             catch { }
             // The flag is OR-ed in so that protocols already enabled stay on and TLS 1.2 is added.
@@ -55,8 +56,8 @@ namespace DorviVik.Antivirus
             // invariant culture so "1.5" reads the same under tr-TR, where the decimal separator
             // is a comma. Unlike the DPI value, it is not clamped to a minimum of 1.
             string olcek = Environment.GetEnvironmentVariable("DORVIVIK_AV_OLCEK");
-            if (!string.IsNullOrEmpty(olcek) && float.TryParse(olcek, System.Globalization.NumberStyles.Float,
-                System.Globalization.CultureInfo.InvariantCulture, out float olcekDegeri)) Tema.Olcek = olcekDegeri;
+            if (!string.IsNullOrEmpty(olcek) && float.TryParse(olcek, NumberStyles.Float,
+                CultureInfo.InvariantCulture, out float olcekDegeri)) Tema.Olcek = olcekDegeri;
             // An empty mode means no arguments were given, and it is treated as a normal
             // interactive start.
             string mod = args.Length > 0 ? args[0].ToLowerInvariant() : "";
@@ -142,7 +143,7 @@ namespace DorviVik.Antivirus
                 };
                 // The delay lets the form finish its startup before cleanup begins.
                 if (mod == "--temizle")
-                    pencere.HandleCreated += async (s, e) => { await System.Threading.Tasks.Task.Delay(3000); pencere.OtoTemizlikCalistir(); };
+                    pencere.HandleCreated += async (s, e) => { await Task.Delay(3000); pencere.OtoTemizlikCalistir(); };
                 // The pipe listener must be running before Application.Run so that later instances
                 // can reach this copy.
                 BoruDinle(pencere);
@@ -156,7 +157,7 @@ namespace DorviVik.Antivirus
                 }
                 if (mod == "--zamanli")
                 {
-                    pencere.HandleCreated += async (s, e) => { await System.Threading.Tasks.Task.Delay(3000); pencere.TaramaBaslat(TaramaTuru.Zamanli, null, null, null, true); };
+                    pencere.HandleCreated += async (s, e) => { await Task.Delay(3000); pencere.TaramaBaslat(TaramaTuru.Zamanli, null, null, null, true); };
                 }
 
                 Application.Run(pencere);
@@ -222,11 +223,11 @@ namespace DorviVik.Antivirus
             string klasor = a[1];
             Directory.CreateDirectory(klasor);
             string[] sayfalar = a.Length > 2 ? a.Skip(2).ToArray() : new[] { "ana", "tarama", "karantina", "raporlar", "koruma", "zamanlama", "guncelleme", "hakkinda" };
-            var f = new AnaForm(false) { StartPosition = FormStartPosition.Manual, Location = new System.Drawing.Point(0, 0) };
+            var f = new AnaForm(false) { StartPosition = FormStartPosition.Manual, Location = new Point(0, 0) };
             f.Shown += async (s, e) =>
             {
-                f.Size = new System.Drawing.Size(int.Parse(boy[0]), int.Parse(boy[1]));
-                await System.Threading.Tasks.Task.Delay(2500);
+                f.Size = new Size(int.Parse(boy[0]), int.Parse(boy[1]));
+                await Task.Delay(2500);
                 foreach (string p in sayfalar)
                 {
                     if (p.StartsWith("tara:"))
@@ -235,23 +236,23 @@ namespace DorviVik.Antivirus
                         f.TaramaBaslat(TaramaTuru.Ozel, new System.Collections.Generic.List<string> { dosya }, null, dosya, false);
                         // Waits up to 60 s for the scan to start, then up to 300 s for it to
                         // finish.
-                        for (int j = 0; j < 600 && !f.TaramaSayfasi.Suruyor; j++) await System.Threading.Tasks.Task.Delay(100);
-                        await System.Threading.Tasks.Task.Delay(1500);
+                        for (int j = 0; j < 600 && !f.TaramaSayfasi.Suruyor; j++) await Task.Delay(100);
+                        await Task.Delay(1500);
                         // Tarama sürerken ilerleme sayfası yakalanır.
                         f.Kaydet("tarama", Path.Combine(klasor, "tarama-suruyor.png"));
-                        for (int j = 0; j < 3000 && f.TaramaSayfasi.Suruyor; j++) await System.Threading.Tasks.Task.Delay(100);
-                        await System.Threading.Tasks.Task.Delay(800); // Bitiş ekranının oturması için
+                        for (int j = 0; j < 3000 && f.TaramaSayfasi.Suruyor; j++) await Task.Delay(100);
+                        await Task.Delay(800); // Bitiş ekranının oturması için
                         f.Kaydet("tarama", Path.Combine(klasor, "tarama-bitti.png"));
                     }
                     else if (p.StartsWith("temizlik-analiz"))
                     {
                         f.Git("temizlik");
                         f.TemizlikSayfasi.Baslat(p.EndsWith("-derin"));
-                        await System.Threading.Tasks.Task.Delay(400);
+                        await Task.Delay(400);
                         // Analiz sürerken ekran yakalanır.
                         f.Kaydet("temizlik", Path.Combine(klasor, "temizlik-suruyor.png"));
-                        for (int j = 0; j < 3000 && f.TemizlikSayfasi.Suruyor; j++) await System.Threading.Tasks.Task.Delay(100);
-                        await System.Threading.Tasks.Task.Delay(800);
+                        for (int j = 0; j < 3000 && f.TemizlikSayfasi.Suruyor; j++) await Task.Delay(100);
+                        await Task.Delay(800);
                         f.Kaydet("temizlik", Path.Combine(klasor, "temizlik-sonuc.png"));
                         // Sonuç sayfası aşağı kaydırılarak parça parça yakalanır.
                         for (int b = 1; b <= 3; b++)
@@ -259,7 +260,7 @@ namespace DorviVik.Antivirus
                             // Each step scrolls a further 520 px, giving offsets of 520, 1040 and
                             // 1560.
                             f.TemizlikSayfasi.Kaydir(b * 520);
-                            await System.Threading.Tasks.Task.Delay(500);
+                            await Task.Delay(500);
                             f.Kaydet("temizlik", Path.Combine(klasor, "temizlik-sonuc-" + b + ".png"));
                         }
                         f.TemizlikSayfasi.Kaydir(0);
@@ -268,16 +269,16 @@ namespace DorviVik.Antivirus
                     {
                         Form liste = f.TemizlikSayfasi.TestListe(p.Substring(15));
                         if (liste == null) continue;
-                        await System.Threading.Tasks.Task.Delay(900);
+                        await Task.Delay(900);
                         liste.Refresh();
-                        System.Windows.Forms.Application.DoEvents();
+                        Application.DoEvents();
                         // Liste penceresinin ekrandaki içeriği doğrudan kopyalanır, ardından pencere kapatılır.
                         Rectangle r = liste.Bounds;
                         using (Bitmap bmp = new Bitmap(r.Width, r.Height))
                         using (Graphics g = Graphics.FromImage(bmp))
                         {
                             g.CopyFromScreen(r.Location, Point.Empty, r.Size);
-                            bmp.Save(System.IO.Path.Combine(klasor, "temizlik-liste-" + p.Substring(15) + ".png"));
+                            bmp.Save(Path.Combine(klasor, "temizlik-liste-" + p.Substring(15) + ".png"));
                         }
                         liste.Close();
                     }
@@ -286,13 +287,13 @@ namespace DorviVik.Antivirus
                         var tst = f.TemizlikSayfasi.TestSil();
                         Gunluk.Yaz("Test temizlik: " + tst.Item1 + " bayt, " + tst.Item2 + " dosya, atlanan " + tst.Item3);
                         f.TemizlikSayfasi.Kaydir(0);
-                        await System.Threading.Tasks.Task.Delay(600);
+                        await Task.Delay(600);
                         f.Kaydet("temizlik", Path.Combine(klasor, "temizlik-bitti.png"));
                     }
                     else if (p == "karantinaya-al")
                     {
                         f.KarantinayaAl(f.TaramaSayfasi.Sonuc?.Bulgular.Where(b => b.Durum == "Bulundu").ToList(), true);
-                        await System.Threading.Tasks.Task.Delay(500);
+                        await Task.Delay(500);
                         f.Kaydet("tarama", Path.Combine(klasor, "tarama-karantina-sonrasi.png"));
                     }
                     else if (p.StartsWith("geri-yukle"))
@@ -303,7 +304,7 @@ namespace DorviVik.Antivirus
                     }
                     else
                     {
-                        await System.Threading.Tasks.Task.Delay(700);
+                        await Task.Delay(700);
                         f.Kaydet(p, Path.Combine(klasor, p + ".png"));
                     }
                 }

@@ -36,7 +36,7 @@ namespace DorviVik.Antivirus
             {
                 Dock = DockStyle.Fill,
                 AutoSize = false,
-                TextAlign = System.Drawing.ContentAlignment.MiddleCenter,
+                TextAlign = ContentAlignment.MiddleCenter,
             };
             taban.Controls.Add(_liste);
             // The empty-list label and the list sit in the same panel. Yenile shows exactly one of

@@ -32,7 +32,7 @@ namespace DorviVik.Antivirus
                 _denendi = true;
                 try
                 {
-                    using (System.IO.Stream s = typeof(Marka).Assembly.GetManifestResourceStream("wordmark.png"))
+                    using (Stream s = typeof(Marka).Assembly.GetManifestResourceStream("wordmark.png"))
                         if (s != null) using (Image i = Image.FromStream(s)) _wm = new Bitmap(i);
                 }
                 catch { _wm = null; }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
@@ -118,7 +119,7 @@ namespace DorviVik.Antivirus {
         // Kendi satır sarıcımız: sınırsız ölçülür, önbellekli
         private string _sonMetin;
         private Font _sonFont;
-        private System.Collections.Generic.List<string> _satirlar;
+        private List<string> _satirlar;
         private int _sonGen = -2;
         public Etiket(string metin, Font f = null, Color? renk = null) {
             Text = metin;
@@ -141,12 +142,12 @@ namespace DorviVik.Antivirus {
         /// </summary>
         private int Gen(string t) { return t.Length == 0 ? 0 : TextRenderer.MeasureText(t, Font, new Size(int.MaxValue, int.MaxValue), Tek).Width; }
 
-        private System.Collections.Generic.List<string> Satirlar(int max) {
+        private List<string> Satirlar(int max) {
             // The cached lines are reused only while text, width and the same Font instance all
             // match; a new Font object with equal settings still rebuilds the list.
             if (_satirlar != null && _sonMetin == Text && _sonGen == max && ReferenceEquals(_sonFont, Font))
                 return _satirlar;
-            System.Collections.Generic.List<string> liste = new System.Collections.Generic.List<string>();
+            List<string> liste = new List<string>();
             // Carriage returns are stripped so "\r\n" and "\n" both split into the same
             // paragraphs; an empty or null Text gives one empty line.
             string[] paragraflar = (Text ?? "").Replace("\r", "").Split('\n');

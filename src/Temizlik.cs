@@ -379,7 +379,7 @@ namespace DorviVik.Antivirus
             foreach (var b in new[] { tamam, tumu, hic, ac }) { b.Margin = new Padding(Tema.D(8), 0, 0, 0); alt.Controls.Add(b); }
             alt.Controls.Add(bilgi);
 
-            var kap = new System.Windows.Forms.Panel { Dock = DockStyle.Fill, BackColor = Color.White };
+            var kap = new Panel { Dock = DockStyle.Fill, BackColor = Color.White };
             kap.Controls.Add(lv);
             Controls.Add(kap); Controls.Add(alt);
             AcceptButton = null;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Globalization;
 using System.IO;
 using System.Net;
@@ -72,7 +73,7 @@ namespace DorviVik.Antivirus
         /// Bildirim imzası geçerli mi? Alanlar bir JSON nesnesine konup sunucuyla AYNI yoldan
         /// (anahtarlara göre sıralı) serileştirilir.
         /// </summary>
-        public static bool ImzaGecerli(System.Collections.IDictionary kok)
+        public static bool ImzaGecerli(IDictionary kok)
         {
             try
             {
@@ -97,7 +98,7 @@ namespace DorviVik.Antivirus
         {
             // SonHata is cleared so a message from an earlier call is not shown again.
             SonHata = null;
-            System.Collections.IDictionary kok = Json.Ayristir(json) as System.Collections.IDictionary;
+            IDictionary kok = Json.Ayristir(json) as IDictionary;
             if (kok == null) { SonHata = "Güncelleme bilgisi okunamadı."; return null; }
             // Bildirim imzalı değilse ya da imzası tutmuyorsa yok sayılır.
             if (!ImzaGecerli(kok))
@@ -107,8 +108,8 @@ namespace DorviVik.Antivirus
                 return null;
             }
             // products.antivirus — bildirim ortaktır; bu ürünün parçası yoksa güncelleme yok sayılır.
-            System.Collections.IDictionary urunler = kok["products"] as System.Collections.IDictionary;
-            System.Collections.IDictionary urun = urunler != null && urunler.Contains("antivirus") ? urunler["antivirus"] as System.Collections.IDictionary : null;
+            IDictionary urunler = kok["products"] as IDictionary;
+            IDictionary urun = urunler != null && urunler.Contains("antivirus") ? urunler["antivirus"] as IDictionary : null;
             Func<string, string> Al = delegate(string k) {
                 if (urun == null || !urun.Contains(k) || urun[k] == null) return null;
                 return Convert.ToString(urun[k], CultureInfo.InvariantCulture);
