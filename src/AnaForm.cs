@@ -125,8 +125,8 @@ namespace DorviVik.Antivirus
             // control added is docked first; reversing keeps the list in declared order.
             foreach (var (kod, yazi, simge) in ogeler.Reverse())
             {
-                var og = new MenuOgesi(yazi, simge); var k = kod;
-                og.Click += (s, e) => Git(k);
+                var og = new MenuOgesi(yazi, simge);
+                og.Click += (s, e) => Git(kod);
                 _menu[kod] = og; menuKutu.Controls.Add(og);
             }
             // Added in this order so docking puts the logo at the top, the version label at the
@@ -245,8 +245,7 @@ namespace DorviVik.Antivirus
             _menu["tarama"].Rozet = CozulmemisBulgular();
             _menu["tarama"].Invalidate();
             // The quarantine badge shows how many files are in quarantine.
-            int kt = Karantina.Liste().Count;
-            _menu["karantina"].Rozet = kt;
+            _menu["karantina"].Rozet = Karantina.Liste().Count;
             _menu["karantina"].Invalidate();
             _tepsi.Text = Motor.TaramaSuruyor ? "ZalraBex Antivirüs – tarama sürüyor" : "ZalraBex Antivirüs";
         }

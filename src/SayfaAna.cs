@@ -314,7 +314,7 @@ namespace DorviVik.Antivirus
             if (imza.Eski) sorun.Add("imzalar " + Bicim.Gecen(imza.EnYeni) + " güncellendi");
             if (defender != null && defender.Okunabildi && !defender.GercekZamanli) sorun.Add("gerçek zamanlı koruma kapalı");
             if (son == null) sorun.Add("henüz tarama yapılmadı");
-            else if ((DateTime.Now - TarihUzanti.Yerel(son.Bitis)).TotalDays > 14) sorun.Add("son tarama " + Bicim.Gecen(son.Bitis));
+            else if ((DateTime.Now - son.Bitis.Yerel()).TotalDays > 14) sorun.Add("son tarama " + Bicim.Gecen(son.Bitis));
 
             // Reaching this point means son is not null, because a missing scan adds an entry to
             // sorun. That makes the access to son.Bulgular below possible.

@@ -106,7 +106,7 @@ namespace DorviVik.Antivirus
                 _imzaDurum.ForeColor = b.Eski ? Tema.Sari : Tema.Murekkep;
             }
             _imzaAyrinti.Text = string.Join("   ", b.Dosyalar.OrderBy(d => d.Ad).Select(d => d.Ad + " sürüm " + d.Surum))
-                + (TarihUzanti.Hic(Ayarlar.G.SonImzaDenetimi) ? "" : "\nSon denetim: " + Bicim.Tarih(Ayarlar.G.SonImzaDenetimi));
+                + (Ayarlar.G.SonImzaDenetimi.Hic() ? "" : "\nSon denetim: " + Bicim.Tarih(Ayarlar.G.SonImzaDenetimi));
             // While an update is already running the button is disabled and relabelled, so a
             // second update cannot be started from this page.
             _imzaDugme.Enabled = !Motor.Guncelleniyor;

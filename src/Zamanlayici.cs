@@ -48,12 +48,11 @@ namespace DorviVik.Antivirus
         public static string Uygula()
         {
             Ayarlar a = Ayarlar.G;
-            string p;
             try
             {
                 // The task is deleted first so that turning the schedule off removes it. The
                 // result is ignored because the task may not exist.
-                Calistir("/Delete /TN \"" + TaramaGorevi + "\" /F", out p);
+                Calistir("/Delete /TN \"" + TaramaGorevi + "\" /F", out _);
                 if (a.ZamanliTur == "gunluk" || a.ZamanliTur == "haftalik")
                 {
                     if (!Duz(a.ZamanliSaat) || (a.ZamanliTur == "haftalik" && !Duz(a.ZamanliGun)))
@@ -82,10 +81,9 @@ namespace DorviVik.Antivirus
         public static string TemizlikUygula()
         {
             Ayarlar a = Ayarlar.G;
-            string p;
             try
             {
-                Calistir("/Delete /TN \"" + TemizlikGorevi + "\" /F", out p);
+                Calistir("/Delete /TN \"" + TemizlikGorevi + "\" /F", out _);
                 if (a.OtoTemizlik == "haftalik" || a.OtoTemizlik == "aylik")
                 {
                     if (!Duz(a.OtoTemizlikSaat))
@@ -111,14 +109,12 @@ namespace DorviVik.Antivirus
         {
             try
             {
-                string p;
-                Calistir("/Delete /TN \"" + ImzaGorevi + "\" /F", out p);
+                Calistir("/Delete /TN \"" + ImzaGorevi + "\" /F", out _);
                 if (Ayarlar.G.ImzaOtomatik)
                 {
                     string komut = "\\\"" + Exe + "\\\" --guncelle";
-                    string e;
                     // /SC HOURLY /MO 6 means every six hours. The exit code is ignored.
-                    Calistir("/Create /TN \"" + ImzaGorevi + "\" /TR \"" + komut + "\" /SC HOURLY /MO 6 /F", out e);
+                    Calistir("/Create /TN \"" + ImzaGorevi + "\" /TR \"" + komut + "\" /SC HOURLY /MO 6 /F", out _);
                 }
             }
             catch { }
