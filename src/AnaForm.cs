@@ -105,11 +105,11 @@ namespace DorviVik.Antivirus
                     var wm = Marka.Wordmark;
                     if (wm != null)
                     {
-                        int uyeGenislik = logo.Width - Tema.D(76) - Tema.D(12), wmYuk = Tema.D(20);
+                        int bosGenislik = logo.Width - Tema.D(76) - Tema.D(12), wmYuk = Tema.D(20);
                         // Height is fixed at 20 scaled pixels and width follows the aspect ratio,
                         // capped by free space; for example a 200x50 image gives 80x20. Math.Max
                         // guards against zero-sized images.
-                        int wmGenislik = Math.Min(uyeGenislik, wm.Width * wmYuk / Math.Max(1, wm.Height));
+                        int wmGenislik = Math.Min(bosGenislik, wm.Width * wmYuk / Math.Max(1, wm.Height));
                         g.DrawImage(wm, new Rectangle(Tema.D(76), Tema.D(28), wmGenislik, wmGenislik * wm.Height / Math.Max(1, wm.Width)));
                     }
                     else TextRenderer.DrawText(g, "ZalraBex", fb, new Point(Tema.D(76), Tema.D(26)), Color.White, TextFormatFlags.NoPrefix);

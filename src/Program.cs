@@ -65,7 +65,7 @@ namespace DorviVik.Antivirus
             if (mod == "--yonetici-karantina" && args.Length > 1)
                 return Karantina.YoneticiModu(args[1]);
 
-            // Belge ekran görüntüsü modu (işin parçası değil).
+            // Belge ekran görüntüsü modu.
             if (mod == "--ekran")
                 return Ekran(args.Skip(1).ToArray());
 
@@ -215,7 +215,7 @@ namespace DorviVik.Antivirus
             dinleyici.Start();
         }
 
-        // --ekran <enxboy> <klasör> [sayfa ...]: ekran görüntülerini üretir ve çıkar (işin parçası değil).
+        // --ekran <enxboy> <klasör> [sayfa ...]: ekran görüntülerini üretir ve çıkar.
         static int Ekran(string[] a)
         {
             // The size argument has the form WIDTHxHEIGHT, for example "1280x800".

@@ -40,7 +40,7 @@ namespace DorviVik.Antivirus
             { Margin = new Padding(0, Tema.D(10), 0, 0) };
             tablo.Controls.Add(_bilgi, 0, 1);
 
-            FlowLayoutPanel ait = new FlowLayoutPanel
+            FlowLayoutPanel dugmeler = new FlowLayoutPanel
             {
                 Dock = DockStyle.Fill, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink,
                 BackColor = Color.Transparent, Margin = new Padding(0, Tema.D(10), 0, 0)
@@ -69,8 +69,8 @@ namespace DorviVik.Antivirus
                 catch { }
             };
             _tm.Click += (s, e) => BaslangicYoneticisi.GorevYoneticisiniAc();
-            ait.Controls.AddRange(new Control[] { _kapat, _ac, _konum, _tm });
-            tablo.Controls.Add(ait, 0, 2);
+            dugmeler.Controls.AddRange(new Control[] { _kapat, _ac, _konum, _tm });
+            tablo.Controls.Add(dugmeler, 0, 2);
 
             kart.Controls.Add(tablo);
             Controls.Add(kart);

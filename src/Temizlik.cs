@@ -22,11 +22,11 @@ namespace DorviVik.Antivirus
         private readonly Dugme _temizle;
         private readonly Dugme _durdur;
 
-        private TemizlikSonucu _s;
+        private TemizlikSonucu _sonuc;
         private bool _sonuclandi;
-        private CancellationTokenSource _ct;
-        public bool Suruyor { get { return _ct != null; } }
-        public TemizlikSonucu Sonuc { get { return _s; } }
+        private CancellationTokenSource _iptal;
+        public bool Suruyor { get { return _iptal != null; } }
+        public TemizlikSonucu Sonuc { get { return _sonuc; } }
 
         public SayfaTemizlik(AnaForm f) : base(f, "Temizlik", "Gereksiz dosyaları bulun ve yer açın. Hiçbir şey size sorulmadan silinmez; büyük, eski ve kopya dosyalar yalnızca siz seçerseniz silinir.")
         {
@@ -42,7 +42,7 @@ namespace DorviVik.Antivirus
             _temizle = new Dugme("Seçilenleri temizle", DugmeTuru.Birincil, SimgeTuru.Tamam) { Visible = false };
             _analiz.Click += delegate { Baslat(false); };
             _derin.Click += delegate { Baslat(true); };
-            _durdur.Click += delegate { if (_ct != null) _ct.Cancel(); };
+            _durdur.Click += delegate { if (_iptal != null) _iptal.Cancel(); };
             _temizle.Click += delegate { Temizle(); };
             foreach (var b in new Dugme[] { _analiz, _derin, _durdur, _temizle })
             {
@@ -58,7 +58,7 @@ namespace DorviVik.Antivirus
             // This deletes on the real disk using the current selection and shows the same summary
             // as Temizle, but with no confirmation.
             var sonuc = Temizleyici.Sil(Secilenler().ToList(), CancellationToken.None);
-            _s = null; _sonuclandi = true;
+            _sonuc = null; _sonuclandi = true;
             DinamikTemizle();
             _temizle.Visible = false;
             _buyuk.Text = Bicim.Boyut(sonuc.Item1) + " yer açıldı";
@@ -67,7 +67,7 @@ namespace DorviVik.Antivirus
         }
         public Form TestListe(string anahtar)
         {
-            var kat = _s == null ? null : _s.Gereksiz.Concat(_s.Incelenecek).FirstOrDefault(x => x.Anahtar == anahtar);
+            var kat = _sonuc == null ? null : _sonuc.Gereksiz.Concat(_sonuc.Incelenecek).FirstOrDefault(x => x.Anahtar == anahtar);
             if (kat == null) return null;
             var f = new OgeListesi(kat) { StartPosition = FormStartPosition.Manual, Location = F.Location + new Size(Tema.D(120), Tema.D(80)) };
             f.Show(F);
@@ -78,7 +78,7 @@ namespace DorviVik.Antivirus
         public override void Yenile()
         {
             // Analiz sayfaya yeniden girildiğinde kaybolmasın diye gösterilen sonuç elde tutulur.
-            if (_s == null && !Suruyor && !_sonuclandi)
+            if (_sonuc == null && !Suruyor && !_sonuclandi)
             {
                 var son = Temizleyici.SonOzet();
                 long toplam = Ayarlar.G.TemizlenenToplam;
@@ -92,14 +92,14 @@ namespace DorviVik.Antivirus
             if (Suruyor) return;
             // Creating the token source first marks the page as busy, so a second click on either
             // button returns at the guard above.
-            _ct = new CancellationTokenSource(); _sonuclandi = false;
+            _iptal = new CancellationTokenSource(); _sonuclandi = false;
             _analiz.Enabled = _derin.Enabled = false;
             _durdur.Visible = true; _temizle.Visible = false;
             _buyuk.Text = derin ? "Derin analiz sürüyor…" : "Analiz sürüyor…";
             DinamikTemizle();
 
             var ilerleme = new Progress<string>(delegate(string m) { _durum.Text = m + "…"; });
-            var ct = _ct.Token;
+            var ct = _iptal.Token;
             TemizlikSonucu s = null;
             // Scanning runs on a worker thread, and progress is posted through Progress<string>,
             // which was created on the UI thread, so label updates run back on that thread. Any
@@ -108,11 +108,11 @@ namespace DorviVik.Antivirus
             try { s = await Task.Run(delegate { return Temizleyici.Tara(ct, delegate(string m) { ((IProgress<string>)ilerleme).Report(m); }, derin); }); }
             catch (Exception ex) { Gunluk.Yaz("Temizlik analizi: " + ex.Message); }
 
-            // The cancel state is read before _ct is cleared, because once it is null Suruyor is
+            // The cancel state is read before _iptal is cleared, because once it is null Suruyor is
             // false and a new run may start. A run stopped by the user reports as stopped even if
             // the scan still returned a result.
             bool iptal = ct.IsCancellationRequested;
-            _ct = null;
+            _iptal = null;
             _analiz.Enabled = _derin.Enabled = true;
             _durdur.Visible = false;
             if (s == null || iptal)
@@ -121,7 +121,7 @@ namespace DorviVik.Antivirus
                 _durum.Text = "";
                 return;
             }
-            _s = s;
+            _sonuc = s;
             Goster();
         }
 
@@ -142,7 +142,7 @@ namespace DorviVik.Antivirus
         private void Goster()
         {
             DinamikTemizle();
-            var s = _s;
+            var s = _sonuc;
             Akis.SuspendLayout();
             _buyuk.Text = Bicim.Boyut(s.Kazanilabilir) + " açılabilir";
             // The review total counts every item found, whether or not it is selected.
@@ -186,10 +186,10 @@ namespace DorviVik.Antivirus
             // yolu Disk Temizleme'dir (yönetici ister; gerekirse ister).
             var wu = DinamikBolum("Windows güncelleme artıkları", "Eski Windows güncellemelerinin dosyaları yönetici izniyle ve Windows'un kendi Disk Temizleme aracıyla silinir. ZalraBex Antivirüs bu dosyalara dokunmaz.");
             Bilgi(wu, s.GuncellemeArtigi >= 0 ? "Güncelleme indirme klasörü: " + Bicim.Boyut(s.GuncellemeArtigi) : "Güncelleme klasörünün boyutu bu kullanıcıyla okunamadı.", Tema.Murekkep);
-            var sat3 = Sira(wu);
+            var artikSira = Sira(wu);
             var dt = new Dugme("Disk Temizleme'yi aç", DugmeTuru.Ikincil, SimgeTuru.Klasor);
             dt.Click += delegate { try { Process.Start(new ProcessStartInfo("cleanmgr.exe") { UseShellExecute = true }); } catch { MessageBox.Show(F, "Disk Temizleme açılamadı.", "Temizlik"); } };
-            sat3.Controls.Add(dt);
+            artikSira.Controls.Add(dt);
 
             if (s.Incelenecek.Count > 0)
             {
@@ -267,13 +267,13 @@ namespace DorviVik.Antivirus
 
         private IEnumerable<TemizlikOgesi> Secilenler()
         {
-            if (_s == null) return Enumerable.Empty<TemizlikOgesi>();
+            if (_sonuc == null) return Enumerable.Empty<TemizlikOgesi>();
             // Only categories left ticked contribute items, while review categories contribute
             // every item ticked in the list, since their box is disabled and Acik is never set
             // from it. Grouping by path, ignoring case, keeps a file that appears in two
             // categories from being counted twice in the total or passed twice to the delete.
-            return _s.Gereksiz.Where(k => k.Acik).SelectMany(k => k.Ogeler.Where(o => o.Secili))
-                .Concat(_s.Incelenecek.SelectMany(k => k.Ogeler.Where(o => o.Secili)))
+            return _sonuc.Gereksiz.Where(k => k.Acik).SelectMany(k => k.Ogeler.Where(o => o.Secili))
+                .Concat(_sonuc.Incelenecek.SelectMany(k => k.Ogeler.Where(o => o.Secili)))
                 .GroupBy(o => o.Yol, StringComparer.OrdinalIgnoreCase) // aynı yol bir kez sayılsın
                 .Select(g => g.First()).ToList();
         }
@@ -295,7 +295,7 @@ namespace DorviVik.Antivirus
             // This looks at the Secili flag directly, which matches what Secilenler takes from
             // review categories, so the stronger warning appears exactly when a personal file will
             // be deleted.
-            bool kisisel = _s.Incelenecek.Any(k => k.Ogeler.Any(o => o.Secili));
+            bool kisisel = _sonuc.Incelenecek.Any(k => k.Ogeler.Any(o => o.Secili));
             string mesaj = "Seçtiğiniz " + Bicim.Sayi(liste.Count) + " dosya (" + Bicim.Boyut(liste.Sum(o => o.Boyut)) + ") kalıcı olarak silinecek. Bu işlem geri alınamaz."
                 + (kisisel ? "\n\nSeçiminizde kişisel dosyalar (büyük, eski ya da kopya) da var; gerekmediklerinden emin olun." : "")
                 + "\n\nKullanımdaki dosyalar atlanır.";
@@ -312,7 +312,7 @@ namespace DorviVik.Antivirus
             // The result is dropped after deleting because its items may no longer exist.
             // _sonuclandi then stops Yenile from overwriting the freed-space summary with the
             // last-analysis text.
-            _s = null; DinamikTemizle(); _temizle.Visible = false;
+            _sonuc = null; DinamikTemizle(); _temizle.Visible = false;
             _sonuclandi = true;
             _buyuk.Text = Bicim.Boyut(sonuc.Item1) + " yer açıldı";
             _durum.Text = Bicim.Sayi(sonuc.Item2) + " dosya silindi" + (sonuc.Item3 > 0 ? " · " + Bicim.Sayi(sonuc.Item3) + " dosya kullanımda olduğu ya da izin verilmediği için atlandı" : "") + ". Açılan yer, gerçekten silinen dosyaların boyut toplamıdır.";
@@ -322,7 +322,7 @@ namespace DorviVik.Antivirus
         private readonly List<Control> _dinamik = new List<Control>();
     }
 
-    /// <summary>Bir temizlik gruphundaki tüm öğelerin seçildiği pencere (en çok 5 000 satır).</summary>
+    /// <summary>Bir temizlik grubundaki tüm öğelerin seçildiği pencere (en çok 5 000 satır).</summary>
     public class OgeListesi : Form
     {
         public OgeListesi(TemizlikKategorisi kat)
