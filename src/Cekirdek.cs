@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Web.Script.Serialization;
@@ -129,7 +130,7 @@ namespace DorviVik.Antivirus
         public string ZamanliTarama { get; set; } = "hizli";
         public string ZamanliSaat { get; set; } = "12:00";
         public string ZamanliGun { get; set; } = "MON";
-        public System.Collections.Generic.List<string> Istisnalar { get; set; } = new System.Collections.Generic.List<string>();
+        public List<string> Istisnalar { get; set; } = new List<string>();
         public long TemizlenenToplam { get; set; }
         /// <summary>
         /// 1990 is before the 2000 cut-off in Hic, so it reads as "never".
